@@ -1,6 +1,4 @@
-using MFTSoftware.Communications.Drivers;
 using MFTSoftware.Formating;
-using MFTSoftware.Formating.Packet;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using MFTSoftware.Formating.Packet;
 using MFTSoftware.RecordTypes;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using MFTSoftware.Formating.Packet;
 using MFTSoftware.RecordTypes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
@@ -435,7 +434,7 @@ namespace MFTSoftware.Json
     {
         private bool loadedOK;
         private ValidateRequest request;
-        private string schemaJsonFilePath = "Data_records\\jsonRecord.schema.json";
+        private string schemaJsonFilePath = "Data_records/jsonRecord.schema.json";
         private string myschemaJson = "";
 
         public JsonSchemaValidator(string json)

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MFTSoftware
+{
+    public partial class App : Application
+    {
+    }
+}
