@@ -51,7 +51,7 @@ namespace MFTSoftware.RecordTypes
             { DataRecType.MFT_EVAL, new[] { "NOTVALID", "VALID", "VALIDNOK", "VALIDOK" } },
             { DataRecType.MFT_FUSE_TYPE, new[] { "off", "custom", "gG", "B", "C" } },
             { DataRecType.MFT_RPE_SUBFUNCTION, new[] { "", "R PE" } },
-            { DataRecType.MFT_CONT_SUBFUNCTION, new[] { "", "R LOW", "CONTINUITY" } },
+            { DataRecType.MFT_CONT_SUBFUNCTION, new[] { "", "R LOW", "R CONT" } },
             { DataRecType.MFT_LINE_SUBFUNCTION, new[] { "", "Z LINE" } },
             { DataRecType.MFT_LOOP_SUBFUNCTION, new[] { "", "Z LOOP" } },
             { DataRecType.MFT_RCD_SUBFUNCTION, new[] { "", "AUTO" } }
