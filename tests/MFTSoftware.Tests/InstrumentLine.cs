@@ -36,6 +36,7 @@ namespace MFTSoftware.Tests
         {
             PatCommunication.Instance.closePort();
             socat.Kill();
+            File.Delete(Port);
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ namespace MFTSoftware.Tests
         [Fact]
         public void OpenReadsTheCountAndTheVersionThenCloses()
         {
+            Assert.NotNull(PatCommunication.scanPorts());
             line.Open();
             InstrumentLine.CreateRead(record.total_rec_num_address, 0, Packet.DataType.TotalRecNum, 1);
             Assert.True(InstrumentLine.SendAndReceive());
@@ -33,6 +34,7 @@ namespace MFTSoftware.Tests
 
             Assert.True(PatCommunication.Instance.closePort());
             Assert.False(PatCommunication.Instance.IsPortOpen());
+            Assert.False(PatCommunication.Instance.openPort(line.Port + "-missing"));
         }
 
         [Fact]

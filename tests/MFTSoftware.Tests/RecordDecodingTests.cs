@@ -41,12 +41,12 @@ namespace MFTSoftware.Tests
             List<MFT_JsonRecord.MFT_RecordForExcel> records = line.Download(out csv);
             Assert.Equal(11, records.Count);
 
-            MFT_JsonRecord.MFT_RecordForExcel line_off = records[0];
-            Assert.Equal(new[] { "Date=14.12.2026", "Time=10:30:01", "Record=1", "Object=1", "Block=2", "Fuse=3", "Document=101", "LINE=130", "Z LINE=1" }, Texts(line_off.header.results));
-            Assert.Equal("VALIDOK", line_off.header.results[8].evaluation);
-            Assert.Equal("Z LINE", line_off.test_result.name);
-            Assert.Equal(new[] { "Type=off" }, Texts(line_off.test_result.parametars));
-            Assert.Equal(new[] { "Z=45", "Ipsc=512" }, Texts(line_off.test_result.results));
+            MFT_JsonRecord.MFT_RecordForExcel lineOff = records[0];
+            Assert.Equal(new[] { "Date=14.12.2026", "Time=10:30:01", "Record=1", "Object=1", "Block=2", "Fuse=3", "Document=101", "LINE=130", "Z LINE=1" }, Texts(lineOff.header.results));
+            Assert.Equal("VALIDOK", lineOff.header.results[8].evaluation);
+            Assert.Equal("Z LINE", lineOff.test_result.name);
+            Assert.Equal(new[] { "Type=off" }, Texts(lineOff.test_result.parametars));
+            Assert.Equal(new[] { "Z=45", "Ipsc=512" }, Texts(lineOff.test_result.results));
 
             MFT_JsonRecord.MFT_RecordForExcel riso = records[1];
             Assert.Equal("", riso.header.results[8].name);
@@ -54,8 +54,8 @@ namespace MFTSoftware.Tests
             Assert.Equal(new[] { "Voltage=500", "Limit=1" }, Texts(riso.test_result.parametars));
             Assert.Equal(new[] { "Riso=999", "Um=523" }, Texts(riso.test_result.results));
 
-            MFT_JsonRecord.MFT_RecordForExcel loop_custom = records[4];
-            Assert.Equal(new[] { "Type=custom", "Limit=3" }, Texts(loop_custom.test_result.parametars));
+            MFT_JsonRecord.MFT_RecordForExcel loopCustom = records[4];
+            Assert.Equal(new[] { "Type=custom", "Limit=3" }, Texts(loopCustom.test_result.parametars));
 
             MFT_JsonRecord.MFT_RecordForExcel rlow = records[2];
             Assert.Equal("VALIDNOK", rlow.test_result.results[0].evaluation);
@@ -85,8 +85,8 @@ namespace MFTSoftware.Tests
             Assert.Equal("No", earth[1].value);
             Assert.Equal("", script.pat_record.record.structures[2].section[1].value);
 
-            string s_ = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-            Assert.Equal("7" + s_ + "Yes" + s_ + "1500" + s_ + "No" + s_ + "" + s_, script.getCsvString());
+            string separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            Assert.Equal(string.Join(separator, "7", "Yes", "1500", "No", "", ""), script.getCsvString());
 
             RecordForExcel excel = script.getExcelString();
             Assert.Equal(new[] { "Record", "Earth", "Earth Result", null }, excel.section.Select(s => s.label).ToArray());
