@@ -53,16 +53,16 @@ namespace MFTSoftware.Formating
 
         public byte[] GetBytes()
         {
-            byte[] body = new byte[9 + data.Length / 2];
+            // The last byte is left for the check byte.
+            byte[] body = new byte[10 + data.Length / 2];
             body[0] = function;
             Array.Copy(address, 0, body, 1, 4);
             Array.Copy(BitConverter.GetBytes((ushort)type), 0, body, 5, 2);
             Array.Copy(BitConverter.GetBytes((ushort)count), 0, body, 7, 2);
             Array.Copy(AsciiByteToHexNibble(data), 0, body, 9, data.Length / 2);
-            byte check = 0;
-            foreach (byte b in body)
-                check -= b;
-            return Encoding.ASCII.GetBytes(":" + Encoding.ASCII.GetString(HexNiblleToAsciiByte(body)) + Encoding.ASCII.GetString(HexNiblleToAsciiByte(new byte[] { check })) + "\r\n");
+            for (int i = 0; i < body.Length - 1; i++)
+                body[body.Length - 1] -= body[i];
+            return Encoding.ASCII.GetBytes(":" + Encoding.ASCII.GetString(HexNiblleToAsciiByte(body)) + "\r\n");
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace MFTSoftware.Tests
             Assert.True(PatCommunication.Instance.DataReceived(answer));
 
             byte[] badCheck = (byte[])answer.Clone();
-            badCheck[badCheck.Length - 3] ^= 1;
+            badCheck[badCheck.Length - 3] = (byte)(badCheck[badCheck.Length - 3] == '0' ? '1' : '0');
             Assert.False(PatCommunication.Instance.DataReceived(badCheck));
 
             InstrumentLine.CreateRead(record.fw_version_address, 0, Packet.DataType.TotalRecNum, 1);
@@ -60,7 +60,7 @@ namespace MFTSoftware.Tests
             InstrumentLine.CreateRead(record.total_rec_num_address, 0, Packet.DataType.TotalRecNum, 1);
             byte[] request = PatCommunication.Instance.snd.GetBytes();
             // The instrument ignores a request whose check byte is wrong.
-            request[request.Length - 3] ^= 1;
+            request[request.Length - 3] = (byte)(request[request.Length - 3] == '0' ? '1' : '0');
             Assert.Null(PatCommunication.Instance.sndWithRcv(request));
         }
 
