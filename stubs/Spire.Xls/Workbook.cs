@@ -39,7 +39,7 @@ namespace Spire.Xls
         {
             using (FileStream file = File.OpenRead(fileName))
             {
-                IWorkbook book = version == ExcelVersion.Version2007 ? (IWorkbook)new XSSFWorkbook(file) : new HSSFWorkbook(file);
+                IWorkbook book = WorkbookFactory.Create(file);
                 DataFormatter formatter = new DataFormatter();
                 Worksheets = new List<Worksheet>();
                 for (int i = 0; i < book.NumberOfSheets; i++)
@@ -195,7 +195,6 @@ namespace Spire.Xls
 
         public string Text
         {
-            get { return sheet.Cell(firstRow, firstColumn).Text; }
             set { Each(cell => cell.Text = value); }
         }
 
