@@ -126,7 +126,7 @@ namespace MFTSoftware.Documents
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }
@@ -243,7 +243,7 @@ namespace MFTSoftware.Documents
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }

@@ -65,7 +65,7 @@ namespace MFTSoftware.Documents
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

@@ -119,7 +119,7 @@ namespace MFTSoftware.Documents
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }

@@ -123,7 +123,7 @@ namespace MFTSoftware.Documents
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }

@@ -450,9 +450,8 @@ namespace MFTSoftware.Json
             if (!File.Exists(jsonPath))
                 return false;
 
-            StreamReader reader = new StreamReader(jsonPath);
-            string json = reader.ReadToEnd();
-            myschemaJson = json;
+            using (StreamReader reader = new StreamReader(jsonPath))
+                myschemaJson = reader.ReadToEnd();
             return true;
         }
 

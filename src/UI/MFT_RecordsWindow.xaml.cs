@@ -67,6 +67,7 @@ namespace MFTSoftware.UI
         private bool[,] excel_Red_Color_Flag;
         private ProgressBarWindow pbViewer;
         Thread newWindowThread;
+        private AutoResetEvent pbViewerShown = new AutoResetEvent(false);
 
         private uint model;
         private ushort fwVersion;
@@ -173,12 +174,16 @@ namespace MFTSoftware.UI
             if (!File.Exists(jsonPath))
             {
                 MessageBox.Show("File not found: " + jsonPath, "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                // Without the script no read has an address, so the port cannot be opened.
+                btnOpen.IsEnabled = false;
+                btnRescan.IsEnabled = false;
                 return;
             }
             try
             {
-                StreamReader r = new StreamReader(jsonPath);
-                string jsonString = r.ReadToEnd();
+                string jsonString;
+                using (StreamReader r = new StreamReader(jsonPath))
+                    jsonString = r.ReadToEnd();
                 // Any failure while reading, parsing or checking the script ends in the same
                 // message box.
                 jsonMFTFileRec = JsonConvert.DeserializeObject<MFT_JsonRecord>(jsonString);
@@ -190,6 +195,8 @@ namespace MFTSoftware.UI
             catch
             {
                 MessageBox.Show("Error in Json file " + jsonPath, "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                btnOpen.IsEnabled = false;
+                btnRescan.IsEnabled = false;
             }
             
         }
@@ -332,8 +339,9 @@ namespace MFTSoftware.UI
             getAllRecords();
             // The CSV log is written even when the download stopped early.
             log.SaveMft(csvStrArray);
-            btnDownload.IsEnabled = true;
-            btnExcel.IsEnabled = true;
+            // A failed read has closed the port through the Close handler, which leaves both off.
+            btnDownload.IsEnabled = PatCommunication.Instance.IsPortOpen();
+            btnExcel.IsEnabled = btnDownload.IsEnabled;
 
         }
 
@@ -416,17 +424,24 @@ namespace MFTSoftware.UI
         private void SaveExcel(string path)
         {
             launchPbViewerThread("Saving data to Excel");
-            IDocument doc = new ExcelType_MFT();
-            doc.Open();
-            doc.setColumnRow('B', 46);
-            // Uses the records of the last download; the Excel button is enabled only after one.
-            foreach (MFT_JsonRecord.MFT_RecordForExcel record in listOfRecords)
+            try
             {
-                doc.CreateOneRecord(record);
+                IDocument doc = new ExcelType_MFT();
+                doc.Open();
+                doc.setColumnRow('B', 46);
+                // Uses the records of the last download; the Excel button is enabled only after one.
+                foreach (MFT_JsonRecord.MFT_RecordForExcel record in listOfRecords)
+                {
+                    doc.CreateOneRecord(record);
 
+                }
+                doc.Save(path);
             }
-            doc.Save(path);
-            closepbViewer(pbViewer);
+            finally
+            {
+                // A failed save still closes the progress window before the caller shows the error.
+                closepbViewer(pbViewer);
+            }
             MessageBox.Show("File " + path + " saved!", "Saved");
         }
 
@@ -441,6 +456,9 @@ namespace MFTSoftware.UI
             newWindowThread.SetApartmentState(ApartmentState.STA);
             newWindowThread.IsBackground = true;
             newWindowThread.Start();
+            // Wait until the thread has shown its window, so pbViewer is that window when the
+            // caller closes it.
+            pbViewerShown.WaitOne();
         }
 
         private void ThreadStartingPoint(string title)
@@ -449,6 +467,7 @@ namespace MFTSoftware.UI
             pbViewer.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             pbViewer.Title = title;
             pbViewer.Show();
+            pbViewerShown.Set();
             // Runs this thread's message loop; it does not return while the progress window is in
             // use.
             Dispatcher.Run();

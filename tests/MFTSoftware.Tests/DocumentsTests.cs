@@ -96,6 +96,21 @@ namespace MFTSoftware.Tests
         }
 
         [Fact]
+        public void SavingIntoAMissingFolderFails()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "report.xlsx");
+            IDocument doc = new ExcelType_MFT();
+            doc.Open();
+            doc.setColumnRow('B', 46);
+            doc.CreateOneRecord(records[0]);
+            Assert.Throws<DirectoryNotFoundException>(() => doc.Save(path));
+            Assert.Throws<DirectoryNotFoundException>(() => new ExcelType_Continuity_LowR().CreateOneRecord(records[2], path, 'A', 1));
+            Assert.Throws<DirectoryNotFoundException>(() => new ExcelType_Continuity_Cont().CreateOneRecord(records[5], path, 'A', 1));
+            Assert.Throws<DirectoryNotFoundException>(() => new ExcelType_Riso().CreateOneRecord(records[1], path, 'A', 1));
+            Assert.Throws<DirectoryNotFoundException>(() => new ExcelType_Voltage().CreateOneRecord(records[3], path, 'A', 1));
+        }
+
+        [Fact]
         public void RecordsLogIsWrittenAndCheckedAgainstTheSchema()
         {
             JsonRecordsLog log = new JsonRecordsLog();
