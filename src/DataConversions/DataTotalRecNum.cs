@@ -32,13 +32,13 @@ namespace MFTSoftware.DataConversions
         {
             // Convert.ToUInt16 accepts a leading '+' but throws for non-numeric text or values
             // outside 0 to 65535, such as "70000".
-            return Packet.HexNiblleToAsciiByte(BitConverter.GetBytes(Convert.ToUInt16(strData)));
+            return Packet.HexNibbleToAsciiByte(BitConverter.GetBytes(Convert.ToUInt16(strData)));
         }
 
         public byte[] setFieldType()
         {
             short value = 6;
-            return Packet.HexNiblleToAsciiByte(BitConverter.GetBytes(value));
+            return Packet.HexNibbleToAsciiByte(BitConverter.GetBytes(value));
         }
 
 

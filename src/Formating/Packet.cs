@@ -62,7 +62,7 @@ namespace MFTSoftware.Formating
             Array.Copy(AsciiByteToHexNibble(data), 0, body, 9, data.Length / 2);
             for (int i = 0; i < body.Length - 1; i++)
                 body[body.Length - 1] -= body[i];
-            return Encoding.ASCII.GetBytes(":" + Encoding.ASCII.GetString(HexNiblleToAsciiByte(body)) + "\r\n");
+            return Encoding.ASCII.GetBytes(":" + Encoding.ASCII.GetString(HexNibbleToAsciiByte(body)) + "\r\n");
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace MFTSoftware.Formating
         /// <summary>
         /// Each byte as two ASCII hex characters: 0x2C 0x01 gives "2C01".
         /// </summary>
-        public static byte[] HexNiblleToAsciiByte(byte[] bytes)
+        public static byte[] HexNibbleToAsciiByte(byte[] bytes)
         {
             return Encoding.ASCII.GetBytes(BitConverter.ToString(bytes).Replace("-", ""));
         }

@@ -205,7 +205,7 @@ namespace MFTSoftware.Json
         /// <summary>
         /// Every structure needs a non-null validate_on, since Replace is called on it.
         /// </summary>
-        public Measurement getJsonMeauserement()
+        public Measurement getJsonMeasurement()
         {
             Measurement rez = new Measurement();
             bool break_flag = false;

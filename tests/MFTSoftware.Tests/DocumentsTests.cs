@@ -115,7 +115,7 @@ namespace MFTSoftware.Tests
         {
             JsonRecordsLog log = new JsonRecordsLog();
             log.setUpHeader("SN1234", "session-1");
-            log.measuerements.Add(RecordDecodingTests.DecodeBitRecord().getJsonMeauserement());
+            log.measuerements.Add(RecordDecodingTests.DecodeBitRecord().getJsonMeasurement());
             Assert.True(JsonNetSerializer.SerializeRecordsToJson(log, "SN1234"));
             string written = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "SN1234.records.json"));
             Assert.Contains("\"instrument_sn\": \"SN1234\"", written);

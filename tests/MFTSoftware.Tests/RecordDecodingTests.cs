@@ -92,7 +92,7 @@ namespace MFTSoftware.Tests
             Assert.Equal(new[] { "Record", "Earth", "Earth Result", null }, excel.section.Select(s => s.label).ToArray());
             Assert.True(excel.section[1].red_color);
 
-            Measurement measurement = script.getJsonMeauserement();
+            Measurement measurement = script.getJsonMeasurement();
             Assert.Equal(new[] { "7", "14.12.2026", "Yes", "1" }, new[] { measurement.record_num, measurement.date, measurement.overall_result, measurement.device_class });
             Assert.Equal(new[] { "Earth", "VISUAL" }, measurement.test_steps.Select(s => s.name).ToArray());
             Assert.Equal(new[] { "1500", "Ohm", "NOT_USED", "No" }, new[] { measurement.test_steps[0].value, measurement.test_steps[0].unit, measurement.test_steps[0].param, measurement.test_steps[0].result });
