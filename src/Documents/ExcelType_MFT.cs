@@ -113,8 +113,8 @@ namespace MFTSoftware.Documents
             // "C6".
             string stringRow = row.ToString();
             // Keep the name-row start so the border and shading range can span both rows later.
-            char temp = column;
-            int tempRow = row;
+            char startColumn = column;
+            int startRow = row;
 
             //Unesite datum, vreme i rezultat testiranja u titlovima
             ///index 0 - 2
@@ -153,9 +153,9 @@ namespace MFTSoftware.Documents
             //Ispisivanje rezultata
             if (record.test_result.results != null)
             {
-                foreach (MFT_JsonRecord.MFT_ExcelRow re in record.test_result.results)
+                foreach (MFT_JsonRecord.MFT_ExcelRow result in record.test_result.results)
                 {
-                    sheet.Range[column + stringRow].Text = re.name + " [" + re.unit + "]";
+                    sheet.Range[column + stringRow].Text = result.name + " [" + result.unit + "]";
                     nextChar();
                 }
             }
@@ -164,7 +164,7 @@ namespace MFTSoftware.Documents
 
             //Vrati na prvo poziciju
 
-            column = temp;
+            column = startColumn;
 
 
             //Vrednost rezultata testiranja
@@ -235,13 +235,13 @@ namespace MFTSoftware.Documents
             //Ispis rezultata
             if (record.test_result.results != null)
             {
-                foreach (MFT_JsonRecord.MFT_ExcelRow re in record.test_result.results)
+                foreach (MFT_JsonRecord.MFT_ExcelRow result in record.test_result.results)
                 {
-                    sheet.Range[column + stringRow].Text = re.value;
+                    sheet.Range[column + stringRow].Text = result.value;
 
                     // The value text stays as it is, and only its font colour follows the
                     // evaluation. Unknown codes keep the default colour.
-                    switch (re.evaluation)
+                    switch (result.evaluation)
                     {
                         case "NOTVALID":
                             sheet.Range[column + stringRow].Style.Font.Color = System.Drawing.Color.Black;
@@ -268,12 +268,12 @@ namespace MFTSoftware.Documents
             // on the last filled column. With both lists null it ends on the result column.
             prevChar();
             //Setovanje ivica i sirine jednog rekorda
-            sheet.Range[temp.ToString() + tempRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
-            sheet.Range[temp.ToString() + tempRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
-            sheet.Range[temp.ToString() + tempRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].Style.WrapText = true;
+            sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
+            sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
+            sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].Style.WrapText = true;
             sheet.SetRowHeight(row, 28);
             // Only the name row is shaded, while borders and wrapping cover both rows.
-            sheet.Range[temp.ToString() + tempRow.ToString() + ":" + this.column.ToString() + tempRow.ToString()].Style.Color = System.Drawing.Color.LightGray;
+            sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + startRow.ToString()].Style.Color = System.Drawing.Color.LightGray;
 
             //Prebacivanje reda na sledeci koji predstavlja reda gde se upisuju test rezultati
 
