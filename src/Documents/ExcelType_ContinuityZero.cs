@@ -119,15 +119,8 @@ namespace MFTSoftware.Documents
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
 
-            try
-            {
-                // Version2007 writes the xlsx format, and each call replaces whatever is at path.
-                workbook.SaveToFile(path, ExcelVersion.Version2007);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Version2007 writes the xlsx format, and each call replaces whatever is at path.
+            workbook.SaveToFile(path, ExcelVersion.Version2007);
         }
     }
 
@@ -237,14 +230,7 @@ namespace MFTSoftware.Documents
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
 
-            try
-            {
-                workbook.SaveToFile(path, ExcelVersion.Version2007);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            workbook.SaveToFile(path, ExcelVersion.Version2007);
         }
     }
 }

@@ -58,15 +58,8 @@ namespace MFTSoftware.Documents
         //Cuvanje workbooka
         public void Save(string path)
         {
-            try
-            {
-                // Version2007 writes the xlsx format whatever extension path has.
-                workbook.SaveToFile(path, ExcelVersion.Version2007);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Version2007 writes the xlsx format whatever extension path has.
+            workbook.SaveToFile(path, ExcelVersion.Version2007);
         }
 
         //Otvaranje template fajla kako bi se na istom upisali novi rezultati

@@ -112,15 +112,8 @@ namespace MFTSoftware.Documents
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
 
-            try
-            {
-                // Version2007 writes the xlsx format, and each call replaces whatever is at path.
-                workbook.SaveToFile(path, ExcelVersion.Version2007);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Version2007 writes the xlsx format, and each call replaces whatever is at path.
+            workbook.SaveToFile(path, ExcelVersion.Version2007);
         }
     }
 }

@@ -117,14 +117,7 @@ namespace MFTSoftware.Documents
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderInside(LineStyleType.Thin);
             sheet.Range[startColumn.ToString() + startRow.ToString() + ":" + this.column.ToString() + this.row.ToString()].BorderAround(LineStyleType.Thick);
 
-            try
-            {
-                workbook.SaveToFile(path, ExcelVersion.Version2007);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            workbook.SaveToFile(path, ExcelVersion.Version2007);
         }
     }
 }
