@@ -37,8 +37,7 @@ namespace MFTSoftware.DataConversions
 
         public byte[] setFieldType()
         {
-            short value = 6;
-            return Packet.HexNibbleToAsciiByte(BitConverter.GetBytes(value));
+            return Packet.HexNibbleToAsciiByte(BitConverter.GetBytes((short)Packet.DataType.TotalRecNum));
         }
 
 
@@ -46,8 +45,7 @@ namespace MFTSoftware.DataConversions
 
         public string ToStringRealData(byte[] data)
         {
-            UInt16 val = (UInt16)getRealData(data);
-            return val.ToString();
+            return getRealData(data).ToString();
         }
 
 
@@ -61,10 +59,7 @@ namespace MFTSoftware.DataConversions
             }
             // Only digits with an optional leading plus pass, so "-1" and "1.5" fail.
             string pattern = "^([+]?)\\d+$"; // +0001
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(text, pattern);
-            String t = m.Value;
-            return m.Success;
+            return System.Text.RegularExpressions.Regex.Match(text, pattern).Success;
         }
 
 
