@@ -236,7 +236,7 @@ namespace MFTSoftware.Json
                     {
                         break_flag = true;
                         TestStep step = new TestStep();
-                        step.name = order.label.Replace("[1]", "").Replace("[2]", ""); ;
+                        step.name = order.label.Replace("[1]", "").Replace("[2]", "");
                         foreach (Section section in structure.section)
                         {
                             switch (section.type)

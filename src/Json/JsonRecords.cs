@@ -66,7 +66,7 @@ namespace MFTSoftware.Json
                 result.value = FactoryRecordType.Interpret(result.type, response, result.position, result.min, result.max);
                 if (result.label=="function")
                 {
-                    result.name = FactoryRecordType.Interpret(result.type, response, result.position, result.min, result.max);
+                    result.name = result.value;
                     // Only one byte is read, so function codes range from 0 to 255; for example
                     // 0x82 gives value "130".
                     function_code = response[result.position];
@@ -384,8 +384,7 @@ namespace MFTSoftware.Json
 
         public void setUpHeader(string instrument_sn, string session_id)
         {
-            // Both the field and the written file_version are set to "1.00" here.
-            file_version = jsonfileVersion = "1.00";
+            file_version = jsonfileVersion;
             this.instrument_sn = instrument_sn;
             this.session_id = session_id;
         }
@@ -466,12 +465,11 @@ namespace MFTSoftware.Json
 
             var validationResult = JToken.Parse(request.Json).IsValid(schema, out validationEvents);
 
-            var response = new ValidateResponse
+            return new ValidateResponse
             {
                 Valid = validationResult,
                 Errors = validationEvents
             };
-            return response;
         }
     }
     public class ValidateRequest
