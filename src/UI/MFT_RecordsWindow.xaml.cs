@@ -304,14 +304,13 @@ namespace MFTSoftware.UI
                 PatCommunication.Instance.snd = new ReadMsg();
                 // Record i starts at first_address + i * length; e.g. first 0x1000, length 64, i =
                 // 3 gives 0x10C0.
-                PatCommunication.Instance.next_message = PatCommunication.Instance.snd.createRead(getRecAddress(mft_record.first_address, i, (int)mft_record.length), Packet.DataType.RAW, mft_record.length);
+                PatCommunication.Instance.next_message = PatCommunication.Instance.snd.createRead(getRecAddress(mft_record.first_address, i, mft_record.length), Packet.DataType.RAW, mft_record.length);
                 if (SendAndReceive())
                 {
                     // The same script object is reused for every record, so it is cleared before
                     // the next reply is decoded into it.
                     jsonMFTFileRec.Clear_Values();
-                    byte[] res = (byte[])PatCommunication.Instance.rcv.GetRealData();
-                    jsonMFTFileRec.Set_Values(res);
+                    jsonMFTFileRec.Set_Values((byte[])PatCommunication.Instance.rcv.GetRealData());
                     listOfRecords.Add(jsonMFTFileRec.Get_Results());
                     // The array is sized to the full count; if the loop stops early, the remaining
                     // entries stay null and are still passed to the CSV log.
@@ -350,26 +349,22 @@ namespace MFTSoftware.UI
             // The address is hex text with an optional "0x" prefix; anything else makes Convert
             // throw.
             int base_int = Convert.ToInt32(base_address.Replace("0x", ""), 16);
-            int rec_multi = multi * rec_len;
             // The address goes out as the 4 bytes of an int in host byte order, little-endian on
             // x86.
-            byte[] address = BitConverter.GetBytes(base_int + rec_multi);
-            return address;
+            return BitConverter.GetBytes(base_int + multi * rec_len);
         }
 
         private byte[] ConvAddress(string address)
         {
             int int_address = Convert.ToInt32(address.Replace("0x", ""), 16);
-            byte[] byte_address = BitConverter.GetBytes(int_address);
-            return byte_address;
+            return BitConverter.GetBytes(int_address);
         }
 
         private byte[] GetAddressFromRow(Rows selectedRow)
         {
             // Row addresses are hex with colons, e.g. "12:34" becomes 0x1234.
             int int_address = Convert.ToInt32(selectedRow.address.Replace(":", ""), 16);
-            byte[] byte_address = BitConverter.GetBytes(int_address);
-            return byte_address;
+            return BitConverter.GetBytes(int_address);
         }
 
         /// <summary>
@@ -411,8 +406,7 @@ namespace MFTSoftware.UI
                 };
                 if (sfd.ShowDialog() == true)
                 {
-                    string pathToSave = sfd.FileName;
-                    SaveExcel(pathToSave);
+                    SaveExcel(sfd.FileName);
                 }
             }
             catch (Exception ex)
